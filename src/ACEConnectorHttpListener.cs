@@ -70,6 +70,11 @@ namespace ACEConnectorForSkype
                             {
 								Log.WriteToLog("ACEConnectorHttpListener", "Run", string.Format("Could not handle http post ACEConnectorHttpListener\r\nWith error: " + e.Message, version, Log.CurrentLogLevel().ToString()), LogLevel.Error);
                             }
+                            finally
+                            {
+                                // The caller gets its answer once the request is handled.
+                                (c as HttpListenerContext).Response.Close();
+                            }
                             
                         }, _listener.GetContext());
                     }

@@ -152,10 +152,10 @@ namespace ACEConnectorForSkype
         public void Dispose()
         {
             // Entries queued before the null marker are still written, because the queue is FIFO.
-            // Entries queued after it are never written.
+            // Entries queued after it are never written. The wait handle is left open, so that
+            // such an entry, from a thread that is still ending, is dropped and does not throw.
             EnqueueTask(null);     // Signal the consumer to exit.
             _worker.Join();            // Wait for the consumer's thread to finish.
-            _wh.Close();               // Release any OS resources.
         }
 
         void Work()

@@ -47,6 +47,11 @@ namespace ACEConnectorForSkype
             {
             InitializeComponent();
             this.Height = 150;
+            // Set before the window exists: under Mono a later change makes the window anew and
+            // leaves the old one shown. The window is then made at once, so that the handlers
+            // started below that run on other threads Invoke on it, even before it is shown.
+            ShowInTaskbar = false;
+            CreateHandle();
 
             _listener = new ACEConnectorHttpListener();
             _listener.AutoAnswerCallEvent += new EventHandler(listener_AutoAnswerCallEvent);
@@ -262,6 +267,34 @@ namespace ACEConnectorForSkype
 
         #region Private methods
         private delegate void ConnectToCallGuideCallBack();
+        /// <summary>
+        /// Connects to ACE Agent ActiveX when the Agent process runs, else starts the listener that will check if ACE Agent has been started
+        /// </summary>
+        private void ConnectToCallGuideAgent()
+            {
+            // The restart watcher calls this from its own thread. Invoke runs it again on the UI
+            // thread, which the ActiveX and the timer belong to.
+            if (InvokeRequired)
+                {
+                ConnectToCallGuideCallBack d = new ConnectToCallGuideCallBack(ConnectToCallGuideAgent);
+                Invoke(d);
+                }
+            else if (GetAgentProcessRunning("Agent"))
+                {
+                Log.WriteToLog("MainForm", "ConnectToACEAgent", "Connect to ACE Agent ActiveX and register event handlers", LogLevel.Debug);
+                fCGAgentCOM                    = new CGAgent.TCGAgentCOM();
+                fCGAgentCOM.OnOperationFailed += fCGAgentCOM_OnOperationFailed;
+                fCGAgentCOM.OnUnregister      += fCGAgentCOM_OnUnregister;
+                DisplayCallGuideAgentConnected(true);
+                tmrCheckCGAExit.Start();
+                }
+            else
+                {
+                Log.WriteToLog("MainForm", "ConnectToACEAgent", "ACE Agent is not running. Start listener to connect when it is started", LogLevel.Debug);
+                startCGAgentStartedListener();
+                }
+            } // ConnectToACEAgent
+
         private void ConnectToLyncClient()
             {
             _autoAns                      = new LyncAutoAnswer();
@@ -338,8 +371,9 @@ namespace ACEConnectorForSkype
         private void _autoAns_LyncDisconnected(object sender, DataEventArgs e)
             {
             // Lync events may arrive off the UI thread. Invoke runs this handler again on the UI
-            // thread and waits for it.
-            if (pbLyncWarning.InvokeRequired)
+            // thread and waits for it. The form is asked, as it is the one invoked on: under Mono a
+            // control of the hidden form has no handle and says that no Invoke is required.
+            if (InvokeRequired)
                 {
                 LyncDisconnectedCallback d = new LyncDisconnectedCallback(_autoAns_LyncDisconnected);
                 Invoke(d, new object[] { sender, e });
@@ -367,10 +401,12 @@ namespace ACEConnectorForSkype
             // Empty messages are ignored.
             if (errorMessage != string.Empty)
                 {
-                if (tbErrors.InvokeRequired)
+                if (InvokeRequired)
                     {
+                    // Not waited for: the Log's worker calls this, and OnExit waits for that
+                    // worker on the UI thread.
                     DisplayErrorCallback d = new DisplayErrorCallback(DisplayErrorMessage);
-                    Invoke(d, new object[] { errorMessage });
+                    BeginInvoke(d, new object[] { errorMessage });
                     }
                 else
                     {
@@ -407,6 +443,8 @@ namespace ACEConnectorForSkype
             ShowInTaskbar                                 = false; // Remove from taskbar.
 
             base.OnLoad(e);
+            // Under Mono the window is shown after OnLoad all the same: hidden once that is done.
+            BeginInvoke(new MethodInvoker(Hide));
             } // OnLoad
 
         private void OnExit(Object sender, EventArgs e)
