@@ -31,9 +31,9 @@ namespace ACEConnectorForSkype.Tests
 
         /// <summary>
         /// Writes the settings to the registry, which the program's AppDomain shares, starts the
-        /// program and runs the test against it.
+        /// program, with an Agent process already running when asked, and runs the test against it.
         /// </summary>
-        public static void Run(Action<RunningProgram> test, string logLevel = "Debug", string logFilePath = null, int logFileSize = -1)
+        public static void Run(Action<RunningProgram> test, string logLevel = "Debug", string logFilePath = null, int logFileSize = -1, bool agentRunning = false)
         {
             if (Directory.Exists(LogFolder)) Directory.Delete(LogFolder, true);
             SetValue(Registry.CurrentUser, "ACEConnectorForSkypePort", Port.ToString());
@@ -42,6 +42,7 @@ namespace ACEConnectorForSkype.Tests
             SetValue(Registry.LocalMachine, "LogFileSize", logFileSize < 0 ? null : (object)logFileSize);
             SetValue(Registry.LocalMachine, "LogFileCount", null);
 
+            if (agentRunning) StartAgent();
             AppDomain domain = AppDomain.CreateDomain("ACEConnectorForSkype", null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
@@ -52,6 +53,7 @@ namespace ACEConnectorForSkype.Tests
             finally
             {
                 AppDomain.Unload(domain);
+                EndAgents();
             }
         }
 
@@ -69,8 +71,7 @@ namespace ACEConnectorForSkype.Tests
         {
             try
             {
-                // Under Mono the form's handle is made while it loads: the loop's first idle
-                // moment comes after that.
+                // The test starts once the form is made and its message loop runs.
                 ManualResetEvent started = new ManualResetEvent(false);
                 _ui = new Thread(() =>
                 {
@@ -90,7 +91,7 @@ namespace ACEConnectorForSkype.Tests
                 if (_ui != null && _ui.IsAlive)
                 {
                     // File > Exit, without waiting long on a program that may hang.
-                    Form.BeginInvoke(new MethodInvoker(((ToolStripMenuItem)Form.MainMenuStrip.Items[0]).DropDownItems[0].PerformClick));
+                    Form.BeginInvoke(new MethodInvoker(FileMenuItem("Exit").PerformClick));
                     _ui.Join(20000);
                 }
                 return e.ToString();
@@ -115,13 +116,14 @@ namespace ACEConnectorForSkype.Tests
         /// <summary>Clicks an item of the File menu; after Exit, waits for the program to end.</summary>
         public void Click(string fileMenuItem)
         {
-            Ui(() =>
-            {
-                ToolStripMenuItem file = (ToolStripMenuItem)Form.MainMenuStrip.Items[0];
-                file.DropDownItems.Cast<ToolStripItem>().Single(item => item.Text == fileMenuItem).PerformClick();
-                return 0;
-            });
+            Ui(() => { FileMenuItem(fileMenuItem).PerformClick(); return 0; });
             if (fileMenuItem == "Exit") Assert.True(_ui.Join(20000), "the program did not end");
+        }
+
+        private ToolStripItem FileMenuItem(string text)
+        {
+            ToolStripMenuItem file = (ToolStripMenuItem)Form.MainMenuStrip.Items[0];
+            return file.DropDownItems.Cast<ToolStripItem>().Single(item => item.Text == text);
         }
 
         public bool Running { get { return _ui.IsAlive; } }
@@ -173,14 +175,14 @@ namespace ACEConnectorForSkype.Tests
         }
 
         /// <summary>Starts a process named Agent: a copy of sleep.</summary>
-        public static Process StartAgent()
+        public static void StartAgent()
         {
             if (!File.Exists(AgentPath))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(AgentPath));
                 File.Copy("/bin/sleep", AgentPath);
             }
-            return Process.Start(AgentPath, "600");
+            Process.Start(AgentPath, "600");
         }
 
         public static void EndAgents()
