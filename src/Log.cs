@@ -63,7 +63,13 @@ namespace ACEConnectorForSkype
         /// <param name="sender"></param>
         /// <param name="e"></param>
         public delegate void ErrReceivedEventHandler(object sender, DataEventArgs e);
-        public event ErrReceivedEventHandler ErrReceived = delegate { };
+        public event ErrReceivedEventHandler ErrReceived
+        {
+            // Attaching a handler wakes the worker, which then reports the errors kept so far.
+            add { _errReceived += value; _wh.Set(); }
+            remove { _errReceived -= value; }
+        }
+        private ErrReceivedEventHandler _errReceived;
 
         public const int DEFAULT_NUM_OF_LOG_FILES = 3;
         /// <summary>
@@ -163,8 +169,9 @@ namespace ACEConnectorForSkype
             while (true)
             {
                 // Errors collected during configuration and directory creation are raised here, on
-                // the worker thread, so ErrReceived handlers run on that thread.
-                if (_errorInfomation != string.Empty)
+                // the worker thread, so ErrReceived handlers run on that thread. They are kept until
+                // a handler is attached, which is only after the constructor has returned.
+                if (_errorInfomation != string.Empty && _errReceived != null)
                 {
                     FireErrMessage(_errorInfomation);
                     _errorInfomation = string.Empty;
@@ -180,7 +187,8 @@ namespace ACEConnectorForSkype
                     }
                 }
                 // After a write the loop checks the queue again straight away. Once writing has
-                // been disabled, dequeued entries are dropped and the worker waits.
+                // been disabled, dequeued entries are dropped, and the worker waits only when the
+                // queue is empty.
                 if (task != null && _writeToLogAutorized)
                 {
                     string fileName = _logFileName + "." + _currentLogFile;
@@ -188,7 +196,7 @@ namespace ACEConnectorForSkype
                     Write(myFullPath, task.timestamp, task.logLevel, task.module, task.method, task.user, task.requestId, task.logText);
 
                 }
-                else
+                else if (task == null)
                 {
                     _wh.WaitOne();              // No more tasks - wait for a signal
                 }
@@ -204,8 +212,9 @@ namespace ACEConnectorForSkype
 
             _numOfLogFiles = registryHandler.LogFileCount;
 
-            // Only negative values fall back to the default. Zero is kept.
-            if (_numOfLogFiles < 0)
+            // Zero and negative values fall back to the default: the files are cycled through by
+            // the count.
+            if (_numOfLogFiles <= 0)
             {
                 _numOfLogFiles = DEFAULT_NUM_OF_LOG_FILES;
             }
@@ -420,10 +429,19 @@ namespace ACEConnectorForSkype
             // newest file.
             if (myFileInfo.Exists)
             {
-                myFileInfo.Delete();
-                FileStream myFstream = myFileInfo.Create();
-                myFstream.Close();
-                myFileInfo.CreationTime = DateTime.Now;
+                try
+                {
+                    myFileInfo.Delete();
+                    FileStream myFstream = myFileInfo.Create();
+                    myFstream.Close();
+                    myFileInfo.CreationTime = DateTime.Now;
+                }
+                catch (Exception e)
+                {
+                    // For example, another process holds the file open. Write then appends to the
+                    // file as it is, or reports why it cannot.
+                    FireErrMessage(string.Format("Failed to empty logfile {0}\r\nBecause of exception: {1}", myFullPath, e.Message));
+                }
             }
 
             WriteCurrentLogFileToIniFile();
@@ -513,12 +531,15 @@ namespace ACEConnectorForSkype
         }
 
         /// <summary>
-        /// Fires the ErrReceived event with the Msg string in the event argument
+        /// Fires the ErrReceived event with the Msg string in the event argument, or keeps the
+        /// message for the worker to report while no handler is attached
         /// </summary>
         /// <param name="Msg">The specified message</param>
         private void FireErrMessage(string Msg)
         {
-            ErrReceived(this, new DataEventArgs(Msg));
+            ErrReceivedEventHandler handler = _errReceived;
+            if (handler != null) handler(this, new DataEventArgs(Msg));
+            else _errorInfomation += "\r\n" + Msg;
         }
 
         private bool CanWriteToDirectory(string directoryName)

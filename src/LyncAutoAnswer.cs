@@ -144,12 +144,22 @@ namespace ACEConnectorForSkype
                     {
                         _lyncClient.BeginSignIn(null, null, null, (result) =>
                         {
-                            if (result.IsCompleted)
+                            // EndSignIn throws when the sign-in has failed, which is then reported
+                            // as a failure.
+                            bool signedIn = result.IsCompleted;
+                            try
+                            {
+                                if (signedIn) _lyncClient.EndSignIn(result);
+                            }
+                            catch (Exception)
+                            {
+                                signedIn = false;
+                            }
+                            if (signedIn)
                             {
                                 // InitializeConversationHandling runs only after EndSignIn.
                                 // Incoming conversations are therefore not watched until sign-in
                                 // has completed.
-                                _lyncClient.EndSignIn(result);
                                 Log.WriteToLog(ToString(), "SignIn", "SignInCallback - Signed in to Skype. Initialize conversation handling", LogLevel.Debug);
                                 InitializeConversationHandling();
                                 LyncConnected(this, new EventArgs());

@@ -481,6 +481,12 @@ namespace ACEConnectorForSkype
 
         private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
             {
+            // A Windows logoff or shutdown ends the program as Exit does, so that the session can
+            // end.
+            if (!_canClose && e.CloseReason == CloseReason.WindowsShutDown)
+                {
+                OnExit(sender, e);
+                }
             if (!_canClose)
                 {
                 // Cancelling keeps the process and its connections running while the window goes

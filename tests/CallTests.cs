@@ -50,11 +50,11 @@ namespace ACEConnectorForSkype.Tests
             RunningProgram.Run(program =>
             {
                 Conversation held = RunningProgram.Ring("sip:+0111@ace");
-                Assert.True(RunningProgram.Post("op=foo;"));
+                Assert.True(RunningProgram.Post("op={foo};"));
                 Assert.True(RunningProgram.Post(string.Empty));
                 Assert.Equal(ModalityState.Notified, RunningProgram.Audio(held));
                 Assert.Equal(ConversationState.Active, held.State);
-                RunningProgram.WaitFor(() => RunningProgram.LogText().Contains("Illegal argument!! command: op=foo"), "the error entry");
+                RunningProgram.WaitFor(() => RunningProgram.LogText().Contains("Illegal argument!! command: op={foo}"), "the error entry");
             });
         }
 

@@ -33,14 +33,14 @@ namespace ACEConnectorForSkype.Tests
         /// Writes the settings to the registry, which the program's AppDomain shares, starts the
         /// program, with an Agent process already running when asked, and runs the test against it.
         /// </summary>
-        public static void Run(Action<RunningProgram> test, string logLevel = "Debug", string logFilePath = null, int logFileSize = -1, bool agentRunning = false)
+        public static void Run(Action<RunningProgram> test, string logLevel = "Debug", string logFilePath = null, int logFileSize = -1, int logFileCount = -1, bool agentRunning = false)
         {
             if (Directory.Exists(LogFolder)) Directory.Delete(LogFolder, true);
             SetValue(Registry.CurrentUser, "ACEConnectorForSkypePort", Port.ToString());
             SetValue(Registry.LocalMachine, "LogLevel", logLevel);
             SetValue(Registry.LocalMachine, "LogFilePath", logFilePath ?? LogFolder);
             SetValue(Registry.LocalMachine, "LogFileSize", logFileSize < 0 ? null : (object)logFileSize);
-            SetValue(Registry.LocalMachine, "LogFileCount", null);
+            SetValue(Registry.LocalMachine, "LogFileCount", logFileCount < 0 ? null : (object)logFileCount);
 
             if (agentRunning) StartAgent();
             AppDomain domain = AppDomain.CreateDomain("ACEConnectorForSkype", null, AppDomain.CurrentDomain.SetupInformation);

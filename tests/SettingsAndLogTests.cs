@@ -35,7 +35,7 @@ namespace ACEConnectorForSkype.Tests
         [Fact]
         public void LogRotatesThroughItsFilesAndKeepsTheCurrentOneInTheIniFile()
         {
-            // A size of 1 gives files of about 1000 bytes, and the default count is 3 files.
+            // A size of 1 gives files of about 1000 bytes, and a count of 0 falls back to 3 files.
             RunningProgram.Run(program =>
             {
                 for (int i = 1; i <= 10; i++) RunningProgram.Post("op=rotate" + i + ";");
@@ -47,7 +47,7 @@ namespace ACEConnectorForSkype.Tests
                 Assert.False(File.Exists(Path.Combine(RunningProgram.LogFolder, "ACEConnectorForSkypeLogfile.4")));
                 // Each file has been emptied and used again since the start.
                 Assert.DoesNotContain("ACE Connector for Skype started", RunningProgram.LogText());
-            }, logFileSize: 1);
+            }, logFileSize: 1, logFileCount: 0);
         }
 
         [Fact]
@@ -83,6 +83,15 @@ namespace ACEConnectorForSkype.Tests
             {
                 RunningProgram.WaitFor(() => program.Text("tbErrors").Contains("Failed to write to logfile"), "the failed write");
             }, logFilePath: Path.Combine(Path.GetTempPath(), "ace-connector-tests-file", "log"));
+
+            // A folder in the first file's place: writing stops, the entries queued since are
+            // dropped, and the program still ends.
+            string folder = Path.Combine(Path.GetTempPath(), "ace-connector-tests-dir");
+            Directory.CreateDirectory(Path.Combine(folder, "ACEConnectorForSkypeLogfile.1"));
+            RunningProgram.Run(program =>
+            {
+                RunningProgram.WaitFor(() => program.Text("tbErrors").Contains("Failed to write to logfile"), "the failed write");
+            }, logFilePath: folder);
         }
     }
 }
