@@ -82,7 +82,7 @@ namespace ACEConnectorForSkype
         private string _iniFileName = "ACEConnectorForSkypeLog.ini";
         private static string _logFileName = "ACEConnectorForSkypeLogfile";
 
-        private bool _writeToLogAutorized = true;
+        private bool _writeToLogAuthorized = true;
 
         private int _numOfLogFiles;
         private int _maxLogFileSize;
@@ -90,7 +90,7 @@ namespace ACEConnectorForSkype
 
 
         private int _currentLogFile;
-        private string _errorInfomation;
+        private string _errorInformation;
         public LogLevel logLevel;
 
         private static Log logger;
@@ -111,7 +111,7 @@ namespace ACEConnectorForSkype
         /// </summary>
         public Log()
         {
-            _errorInfomation = string.Empty;
+            _errorInformation = string.Empty;
 
             ReadConfigurations();
             GetCurrentLogFile();
@@ -171,10 +171,10 @@ namespace ACEConnectorForSkype
                 // Errors collected during configuration and directory creation are raised here, on
                 // the worker thread, so ErrReceived handlers run on that thread. They are kept until
                 // a handler is attached, which is only after the constructor has returned.
-                if (_errorInfomation != string.Empty && _errReceived != null)
+                if (_errorInformation != string.Empty && _errReceived != null)
                 {
-                    FireErrMessage(_errorInfomation);
-                    _errorInfomation = string.Empty;
+                    FireErrMessage(_errorInformation);
+                    _errorInformation = string.Empty;
                 }
                 LogTask task = null;
                 lock (_locker)
@@ -189,7 +189,7 @@ namespace ACEConnectorForSkype
                 // After a write the loop checks the queue again straight away. Once writing has
                 // been disabled, dequeued entries are dropped, and the worker waits only when the
                 // queue is empty.
-                if (task != null && _writeToLogAutorized)
+                if (task != null && _writeToLogAuthorized)
                 {
                     string fileName = _logFileName + "." + _currentLogFile;
                     string myFullPath = System.IO.Path.Combine(_logFilePath, fileName);
@@ -249,7 +249,7 @@ namespace ACEConnectorForSkype
             if (_logFilePath == string.Empty)
             {
                 logLevel = LogLevel.None;
-                _errorInfomation += "No LogFilePath configured in registry. Logging will be disabled.";
+                _errorInformation += "No LogFilePath configured in registry. Logging will be disabled.";
             }
         }
 
@@ -285,21 +285,21 @@ namespace ACEConnectorForSkype
         /// <returns></returns>
         private int FindNewestLogFile()
         {
-            int lowestValue = 1;
+            int newestIndex = 1;
             bool searchCompleted = false;
-            string fileName = _logFileName + "." + lowestValue;
+            string fileName = _logFileName + "." + newestIndex;
             string myFullPath = System.IO.Path.Combine(_logFilePath, fileName);
 
             FileInfo myFileInfo = new FileInfo(myFullPath);
-            DateTime oldestCreationdate;
+            DateTime newestCreationDate;
             if (myFileInfo.Exists)
             {
-                oldestCreationdate = myFileInfo.CreationTime;
+                newestCreationDate = myFileInfo.CreationTime;
             }
             else
             {
                 //no fileinfo then return 1
-                return lowestValue;
+                return newestIndex;
             }
             int index = 2;
             while (!searchCompleted && index <= _numOfLogFiles)
@@ -310,11 +310,11 @@ namespace ACEConnectorForSkype
                 myFileInfo = new FileInfo(myFullPath);
                 if (myFileInfo.Exists)
                 {
-                    DateTime nextCreationdate = myFileInfo.CreationTime;
-                    if (nextCreationdate > oldestCreationdate)
+                    DateTime nextCreationDate = myFileInfo.CreationTime;
+                    if (nextCreationDate > newestCreationDate)
                     {
-                        oldestCreationdate = nextCreationdate;
-                        lowestValue = index;
+                        newestCreationDate = nextCreationDate;
+                        newestIndex = index;
                         index++;
                     }
                     else
@@ -329,7 +329,7 @@ namespace ACEConnectorForSkype
 
                 }
             }
-            return lowestValue;
+            return newestIndex;
         }
 
         /// <summary>
@@ -407,7 +407,7 @@ namespace ACEConnectorForSkype
                 }
                 catch (Exception ex)
                 {
-                    _errorInfomation += string.Format("\r\nCould not create log directory: {0}. Exception: {1}", directoryString, ex.Message);
+                    _errorInformation += string.Format("\r\nCould not create log directory: {0}. Exception: {1}", directoryString, ex.Message);
                 }
             }
         }
@@ -457,10 +457,8 @@ namespace ACEConnectorForSkype
         {
             string logFileName = fileName;
 
-            string logLevelString = logLevel.ToString();
-
             string parametersString = "\r\n++++ <Time>: " + timestamp.ToString("yyyy-MM-dd HH:mm:ss:fff") + "\r\n" +
-                                                             "<LogLevel>: " + logLevelString + "\r\n" +
+                                                             "<LogLevel>: " + logLevel + "\r\n" +
                                                              "<Module>: " + initiator + "\r\n" +
                                                              "<Method>: " + method + "\r\n";
             if (username != string.Empty)
@@ -510,18 +508,18 @@ namespace ACEConnectorForSkype
             {
                 // Access and security failures are reported once and then stop all further
                 // writing. Other failures are reported each time, and writing continues.
-                if (_writeToLogAutorized)
+                if (_writeToLogAuthorized)
                 {
                     FireErrMessage(string.Format("Failed to write to logfile {0}\r\nBecause of exception: {1}", logFileName, e.Message));
-                    _writeToLogAutorized = false;
+                    _writeToLogAuthorized = false;
                 }
             }
             catch (SecurityException e)
             {
-                if (_writeToLogAutorized)
+                if (_writeToLogAuthorized)
                 {
                     FireErrMessage(string.Format("Failed to write to logfile {0}\r\nBecause of exception: {1}", logFileName, e.Message));
-                    _writeToLogAutorized = false;
+                    _writeToLogAuthorized = false;
                 }
             }
             catch (Exception e)
@@ -531,15 +529,15 @@ namespace ACEConnectorForSkype
         }
 
         /// <summary>
-        /// Fires the ErrReceived event with the Msg string in the event argument, or keeps the
+        /// Fires the ErrReceived event with the message in the event argument, or keeps the
         /// message for the worker to report while no handler is attached
         /// </summary>
-        /// <param name="Msg">The specified message</param>
-        private void FireErrMessage(string Msg)
+        /// <param name="message">The specified message</param>
+        private void FireErrMessage(string message)
         {
             ErrReceivedEventHandler handler = _errReceived;
-            if (handler != null) handler(this, new DataEventArgs(Msg));
-            else _errorInfomation += "\r\n" + Msg;
+            if (handler != null) handler(this, new DataEventArgs(message));
+            else _errorInformation += "\r\n" + message;
         }
 
         private bool CanWriteToDirectory(string directoryName)
