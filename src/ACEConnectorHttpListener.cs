@@ -25,7 +25,7 @@ namespace ACEConnectorForSkype
 			version = this.GetType().Assembly.GetName().Version.ToString();
             if (!HttpListener.IsSupported)
             {
-				Log.WriteToLog("ACEConnectorHttpListener", "ACEConnectorHttpListener", string.Format("Windows XP SP2 or Server 2003 is required to use the HttpListener class"), LogLevel.Error);
+				Log.WriteToLog("ACEConnectorHttpListener", "ACEConnectorHttpListener", "Windows XP SP2 or Server 2003 is required to use the HttpListener class", LogLevel.Error);
                 return;
             }
             // URI prefixes are required,
@@ -48,14 +48,14 @@ namespace ACEConnectorForSkype
                         {
                             try
                             {
-								Log.WriteToLog("ACEConnectorHttpListener", "Run", string.Format("Incomming http request"), LogLevel.None);
+								Log.WriteToLog("ACEConnectorHttpListener", "Run", "Incomming http request", LogLevel.None);
                                 var ctx = c as HttpListenerContext;
-                                string result = "";
+                                string requestBody;
                                 using (StreamReader reader = new StreamReader(ctx.Request.InputStream))
                                 {
-                                    result = reader.ReadToEnd();
+                                    requestBody = reader.ReadToEnd();
                                 }
-                                if (CheckAndGetOparation(new string[] { result }) == "answer")
+                                if (CheckAndGetOperation(new string[] { requestBody }) == "answer")
                                 {
                                     EventHandler handler = AutoAnswerCallEvent;
                                     if (handler != null) handler(this, EventArgs.Empty);
@@ -93,17 +93,17 @@ namespace ACEConnectorForSkype
             _listener.Close();
         }
 
-       string CheckAndGetOparation(string[] args)
+       string CheckAndGetOperation(string[] args)
        {
            string commands = args[0].Substring(args[0].IndexOf(":")+1);
-           string[] comm = commands.Split(';');
-           string op = comm[0];
+           string[] commandParts = commands.Split(';');
+           string op = commandParts[0];
           
-            string[] temp = op.Split('=');
+            string[] nameAndValue = op.Split('=');
 
-            if (comm.Length != 2 || temp.Length != 2 || temp[0] != "op" || (temp[1] != "answer" && temp[1] != "drop"))
+            if (commandParts.Length != 2 || nameAndValue.Length != 2 || nameAndValue[0] != "op" || (nameAndValue[1] != "answer" && nameAndValue[1] != "drop"))
                 throw new Exception("Illegal argument!! command: " + op);
-            return temp[1];
+            return nameAndValue[1];
         }    
     }
 }
