@@ -18,10 +18,10 @@ namespace ACEConnectorForSkype
         /// Both events start with an empty delegate, so they can be raised without a null check
         /// even when nobody has subscribed.
         /// </summary>
-        public event LyncAutoAnswer.LyncConnectedEventHandler LyncConnected = delegate { };
+        public event LyncConnectedEventHandler LyncConnected = delegate { };
 
         public delegate void LyncDisconnectedEventHandler(object sender, DataEventArgs e);
-        public event LyncAutoAnswer.LyncDisconnectedEventHandler LyncDisconnected = delegate { };
+        public event LyncDisconnectedEventHandler LyncDisconnected = delegate { };
 
         private LyncClient _lyncClient;
         private ConversationManager _conversationManager;
@@ -62,8 +62,7 @@ namespace ACEConnectorForSkype
                 }
                 else
                 {
-                    string reasonString = string.Empty;
-                    reasonString = "No incoming ACE call exist in Skype";
+                    string reasonString = "No incoming ACE call exist in Skype";
                     if (_incomingCallGuideCall != null)
                     {
                         reasonString = "Incoming ACE call is in state: " + _incomingCallGuideCall.Modalities[ModalityTypes.AudioVideo].State;
@@ -269,11 +268,11 @@ namespace ACEConnectorForSkype
             bool isACEcall = this.IsCallGuideCall(conversation);
             bool hasModalities = conversation.Modalities.ContainsKey(ModalityTypes.AudioVideo);
             Log.WriteToLog(this.ToString(), "Conversations_ConversationAdded", "Conversation modality is Audiovideo: " + hasModalities, LogLevel.Verbose);
-            bool conversationState = conversation.Modalities[ModalityTypes.AudioVideo].State == ModalityState.Notified;
-            Log.WriteToLog(this.ToString(), "Conversations_ConversationAdded", "Conversation modality is in state notified: " + conversationState, LogLevel.Verbose);
+            bool isNotified = conversation.Modalities[ModalityTypes.AudioVideo].State == ModalityState.Notified;
+            Log.WriteToLog(this.ToString(), "Conversations_ConversationAdded", "Conversation modality is in state notified: " + isNotified, LogLevel.Verbose);
             // All three must hold: an ACE caller, an audio/video modality, and that modality in
             // the Notified (ringing) state.
-            if (isACEcall && hasModalities && conversationState)
+            if (isACEcall && hasModalities && isNotified)
             {
                 // The getter closes the window, so a second ACE call right after this one is held
                 // instead of answered.
@@ -292,8 +291,7 @@ namespace ACEConnectorForSkype
             }
             else
             {
-                bool hasModalities2 = conversation.Modalities.ContainsKey(ModalityTypes.AudioVideo);
-                Log.WriteToLog(this.ToString(), "Conversations_ConversationAdded", "Incoming call is not a ACE Call or is not in state Notified. Is AudioVideoCall: " + hasModalities2 + " CallState is: " + conversation.Modalities[ModalityTypes.AudioVideo].State, LogLevel.Debug);
+                Log.WriteToLog(this.ToString(), "Conversations_ConversationAdded", "Incoming call is not a ACE Call or is not in state Notified. Is AudioVideoCall: " + hasModalities + " CallState is: " + conversation.Modalities[ModalityTypes.AudioVideo].State, LogLevel.Debug);
             }
         }
 
@@ -331,8 +329,8 @@ remoteParticipantUri), LogLevel.Debug);
         private void startExitListener()
         {
             // Background thread, so it never keeps the process alive on exit.
-            var checkIfExitClassThread = new Thread(checkExit) { IsBackground = true };
-            checkIfExitClassThread.Start();
+            var exitListenerThread = new Thread(checkExit) { IsBackground = true };
+            exitListenerThread.Start();
         }
 
         private void checkExit()
