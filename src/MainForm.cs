@@ -171,10 +171,10 @@ namespace ACEConnectorForSkype
             // first check for a new Agent process comes about 7 s after the disconnect.
             System.Threading.Thread.Sleep(5000);
             startCGAgentStartedListener();
-            } // DisconnectFromACEAgent
+            } // DisconnectFromCallGuideAgent
 
         /// <summary>
-        /// Hanles status labels and icons when connection to ACE Agent status changes
+        /// Handles status labels and icons when connection to ACE Agent status changes
         /// </summary>
         private void DisplayCallGuideAgentConnected(bool connected)
             {
@@ -197,10 +197,10 @@ namespace ACEConnectorForSkype
             // a reconnect will be tried.
             lblCallsAutoAnswered.Visible  = (callGuideConnected && lyncConnected) || (!callGuideConnected);
             Log.WriteToLog("MainForm", "DisplayACEAgentConnected", "lblCallsAutoAnswered.Visible: " + lblCallsAutoAnswered.Visible, LogLevel.Debug);
-            } // DisplayACEAgentConnected
+            } // DisplayCallGuideAgentConnected
 
         /// <summary>
-        /// Hanles status labels and icons when connection to Lync client status changes
+        /// Handles status labels and icons when connection to Lync client status changes
         /// </summary>
         private void DisplayLyncConnected(bool connected)
             {
@@ -293,7 +293,7 @@ namespace ACEConnectorForSkype
                 Log.WriteToLog("MainForm", "ConnectToACEAgent", "ACE Agent is not running. Start listener to connect when it is started", LogLevel.Debug);
                 startCGAgentStartedListener();
                 }
-            } // ConnectToACEAgent
+            } // ConnectToCallGuideAgent
 
         private void ConnectToLyncClient()
             {
@@ -571,11 +571,11 @@ namespace ACEConnectorForSkype
         private delegate void LyncDisconnectedCallback(object sender, DataEventArgs e);
         private void startCGAgentStartedListener()
             {
-            Thread tmrExit =  new Thread(CheckCGAgentStarted);
+            Thread agentStartedListenerThread =  new Thread(CheckCGAgentStarted);
             // A background thread, so this polling does not keep the application alive after
             // Application.Exit.
-            tmrExit.IsBackground = true;
-            tmrExit.Start();
+            agentStartedListenerThread.IsBackground = true;
+            agentStartedListenerThread.Start();
             } // startCGAgentStartedListener
 
 
