@@ -82,7 +82,7 @@ namespace ACEConnectorForSkype
                 
                 catch (Exception e)
                 {
-					Log.WriteToLog("ACEConnectorHttpListener", "Run", string.Format("Could not run ACEConnectorHttpListener\r\nWith error: " + e.Message, version, Log.CurrentLogLevel().ToString()), LogLevel.Error);
+					Log.WriteToLog("ACEConnectorHttpListener", "Run", string.Format("Could not run ACEConnectorHttpListener\r\nWith error: {2}", version, Log.CurrentLogLevel().ToString(), e.Message), LogLevel.Error);
                 }
             });
         }
